@@ -272,7 +272,7 @@ namespace Dazzle.ResourceProvider
             int index = rid.CustomIndexOf("@@", StringComparison.Ordinal);
             // Everything after the first "@@" is kept, so "p1@@a@@b" gives "a@@b". With no "@@"
             // the index is -1, and the whole string is returned.
-            return rid.Substring(index + 2);
+            return index < 0 ? rid : rid.Substring(index + 2);
         }
 
         /// <summary>
