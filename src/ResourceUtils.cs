@@ -31,16 +31,16 @@ namespace Dazzle.ResourceProvider
             String path = uri.AbsolutePath;
 
             // Ordinal matching makes this case-sensitive: "/Resources/v2" does not match.
-            return path.CustomEndsWith("/resources/v2", StringComparison.Ordinal)  ||
-                   path.CustomEndsWith("/resources/v2/", StringComparison.Ordinal) ||
+            return path.EndsWith("/resources/v2", StringComparison.Ordinal)  ||
+                   path.EndsWith("/resources/v2/", StringComparison.Ordinal) ||
 
                    // v1 Rest URI
-                   path.CustomEndsWith("/resources/v1", StringComparison.Ordinal)  ||
-                   path.CustomEndsWith("/resources/v1/", StringComparison.Ordinal) ||
+                   path.EndsWith("/resources/v1", StringComparison.Ordinal)  ||
+                   path.EndsWith("/resources/v1/", StringComparison.Ordinal) ||
 
                    // v2 Rest URI with autoprovision
-                   path.CustomEndsWith("/resourceswithautoprovision/v2", StringComparison.Ordinal) ||
-                   path.CustomEndsWith("/resourceswithautoprovision/v2/", StringComparison.Ordinal);
+                   path.EndsWith("/resourceswithautoprovision/v2", StringComparison.Ordinal) ||
+                   path.EndsWith("/resourceswithautoprovision/v2/", StringComparison.Ordinal);
         }
 
         /// <summary>
@@ -258,7 +258,7 @@ namespace Dazzle.ResourceProvider
             // If the RID has no "@@", the index is -1 and Substring throws
             // ArgumentOutOfRangeException. The first "@@" splits the RID, so a provider ID must
             // not contain "@@".
-            int index = rid.CustomIndexOf("@@", StringComparison.Ordinal);
+            int index = rid.IndexOf("@@", StringComparison.Ordinal);
             return rid.Substring(0, index);
         }
 
@@ -269,7 +269,7 @@ namespace Dazzle.ResourceProvider
         /// <returns></returns>
         public static string IdWithinProviderFromRID(string rid)
         {
-            int index = rid.CustomIndexOf("@@", StringComparison.Ordinal);
+            int index = rid.IndexOf("@@", StringComparison.Ordinal);
             // Everything after the first "@@" is kept, so "p1@@a@@b" gives "a@@b". With no "@@"
             // the index is -1, and the whole string is returned.
             return index < 0 ? rid : rid.Substring(index + 2);
