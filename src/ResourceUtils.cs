@@ -57,7 +57,7 @@ namespace Dazzle.ResourceProvider
             {
                 // Only the first published category is used; with none, the folder is left
                 // unchanged.
-                string catPath = resource.PublishedCategories.FirstOrDefault<String>();
+                string catPath = resource.PublishedCategories.FirstOrDefault();
                 if (catPath != null)
                 {
                     folder = Utils.CombinePaths(folder, catPath);
@@ -91,7 +91,7 @@ namespace Dazzle.ResourceProvider
             {
                 if (resource.Provider.Settings.UseCategoryAsStartMenuPath)
                 {
-                    string categoryPath = resource.PublishedCategories.FirstOrDefault<String>();
+                    string categoryPath = resource.PublishedCategories.FirstOrDefault();
                     if (categoryPath != null)
                     {
                         folder = Utils.CombinePaths(folder, categoryPath);
@@ -102,7 +102,7 @@ namespace Dazzle.ResourceProvider
             {
                 if (resource.Provider.Settings.UseCategoryAsDesktopPath)
                 {
-                    string categoryPath = resource.PublishedCategories.FirstOrDefault<String>();
+                    string categoryPath = resource.PublishedCategories.FirstOrDefault();
                     if (categoryPath != null)
                     {
                         folder = Utils.CombinePaths(folder, categoryPath);
@@ -476,7 +476,7 @@ namespace Dazzle.ResourceProvider
                     foreach (IProviderFactory factory2 in factories.Values)
                     {
                         // Only factories enumerated before the winning one are re-checked.
-                        if ((object)factory2 == (object)factory)
+                        if (factory2 == factory)
                         {
                             break;
                         }
