@@ -210,7 +210,7 @@ namespace Dazzle.ResourceProvider
                 }
             };
 
-            watchdog.Tick += (a, b) =>
+            watchdog.Tick += (sender, args) =>
             {
                 registration.Timer.Stop();
                 resource.PropertyChanged -= registration.Handler;
@@ -410,9 +410,9 @@ namespace Dazzle.ResourceProvider
                         Tracer.Misc.Error("provider.ConfigURL is null");
                     }
                 }
-                catch (Exception _e)
+                catch (Exception e)
                 {
-                    Tracer.Misc.Error(_e, "Error - ignore");
+                    Tracer.Misc.Error(e, "Error - ignore");
                 }
 
                 // file: stores are exempt from every AllowAddStore setting.
