@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using Dazzle.Model;
-using Dazzle.Logger;
 
 namespace Dazzle.ResourceProvider
 {
